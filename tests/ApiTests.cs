@@ -44,10 +44,11 @@ public class ApiTests(WebApplicationFactory<Program> factory) : IClassFixture<We
         var all = await client.GetFromJsonAsync<JsonArray>(route);
         Assert.Contains(all!, row => (int)row![key]! == id);
 
-        var put = await client.PutAsJsonAsync($"{route}/{id}", Body(changed, key, id));
+        var updated = Body(changed, key, id);
+        var put = await client.PutAsJsonAsync($"{route}/{id}", updated);
         Assert.Equal(HttpStatusCode.NoContent, put.StatusCode);
         var stored = await client.GetFromJsonAsync<JsonObject>($"{route}/{id}");
-        Assert.True(JsonNode.DeepEquals(Body(changed, key, id), stored));
+        Assert.True(JsonNode.DeepEquals(updated, stored));
 
         Assert.Equal(HttpStatusCode.NoContent, (await client.DeleteAsync($"{route}/{id}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"{route}/{id}")).StatusCode);
