@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using Npgsql;
 using StudentskaAPI.Models;
 using System;
 using System.Collections.Generic;
@@ -16,13 +17,15 @@ namespace StudentskaAPI.Controllers
         [HttpGet]
         public async Task<ActionResult<IEnumerable<Profesor>>> GetProfesors() 
         {
-            return await new FakultetContext().Profesors.ToListAsync();
+            using var context = new FakultetContext();
+            return await context.Profesors.ToListAsync();
         }
 
         [HttpGet("{id}")]
         public async Task<ActionResult<Profesor>> GetProfesor(short id)
         {
-            var profesor = await new FakultetContext().Profesors.FindAsync(id);
+            using var context = new FakultetContext();
+            var profesor = await context.Profesors.FindAsync(id);
 
             if (profesor == null)
             {
@@ -35,7 +38,7 @@ namespace StudentskaAPI.Controllers
         [HttpPut("{id}")]
         public async Task<IActionResult> PutProfesor(short id, Profesor profesor)
         {
-            var context = new FakultetContext();
+            using var context = new FakultetContext();
             if (id != profesor.Id)
             {
                 return BadRequest(new { message = "Id is not the same!" });
@@ -65,13 +68,13 @@ namespace StudentskaAPI.Controllers
         [HttpPost]
         public async Task<ActionResult<Profesor>> PostProfesor(Profesor profesor)
         {
-            var context = new FakultetContext();
+            using var context = new FakultetContext();
             context.Profesors.Add(profesor);
             try
             {
                 await context.SaveChangesAsync();
             }
-            catch (DbUpdateException)
+            catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: PostgresErrorCodes.UniqueViolation })
             {
                 // Get the id of the last profesor (existing)
                 var lastProfesor = await context.Profesors.OrderByDescending(s => s.Id).FirstOrDefaultAsync();
@@ -84,8 +87,8 @@ namespace StudentskaAPI.Controllers
                     profesor.Id = 1;
                 }
 
-                context.Profesors.Add(profesor);
-                await context.SaveChangesAsync();
+                // Another request may take that id first: then this one tries the next
+                return await PostProfesor(profesor);
             }
 
             return CreatedAtAction("GetProfesor", new { id = profesor.Id }, profesor);
@@ -94,7 +97,7 @@ namespace StudentskaAPI.Controllers
         [HttpDelete("{id}")]
         public async Task<IActionResult> DeleteProfesor(short id)
         {
-            var context = new FakultetContext();
+            using var context = new FakultetContext();
             var profesor = await context.Profesors.FindAsync(id);
             if (profesor == null)
             {

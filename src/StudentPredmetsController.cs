@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using Npgsql;
 using StudentskaAPI.Models;
 using System;
 using System.Collections.Generic;
@@ -69,13 +70,13 @@ namespace StudentskaAPI.Controllers
         [HttpPost]
         public async Task<ActionResult<StudentPredmet>> PostStudentPredmet(StudentPredmet studentPredmet)
         {
-            var context = new FakultetContext();
+            using var context = new FakultetContext();
             context.StudentPredmets.Add(studentPredmet);
             try
             {
                 await context.SaveChangesAsync();
             }
-            catch (DbUpdateException)
+            catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: PostgresErrorCodes.UniqueViolation })
             {
                 // Get last id of StudentPredmet + 1
                 var lastStudentPredmet = await context.StudentPredmets.OrderByDescending(s => s.StudentPredmetId).FirstOrDefaultAsync();
@@ -88,8 +89,8 @@ namespace StudentskaAPI.Controllers
                     studentPredmet.StudentPredmetId = 1;
                 }
 
-                context.StudentPredmets.Add(studentPredmet);
-                await context.SaveChangesAsync();
+                // Another request may take that id first: then this one tries the next
+                return await PostStudentPredmet(studentPredmet);
             }
 
             return CreatedAtAction("GetStudentPredmet", new { id = studentPredmet.StudentPredmetId }, studentPredmet);
@@ -98,7 +99,7 @@ namespace StudentskaAPI.Controllers
         [HttpDelete("{id}")]
         public async Task<IActionResult> DeleteStudentPredmet(int id)
         {
-            var context = new FakultetContext();
+            using var context = new FakultetContext();
             var studentPredmet = await context.StudentPredmets.FindAsync(id);
             if (studentPredmet == null)
             {

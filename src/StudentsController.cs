@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using Npgsql;
 using StudentskaAPI.Models;
 using System;
 using System.Collections.Generic;
@@ -74,7 +75,7 @@ namespace StudentskaAPI.Controllers
             {
                 await context.SaveChangesAsync();
             }
-            catch (DbUpdateException)
+            catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: PostgresErrorCodes.UniqueViolation })
             {
                 // Get the id of the last student (existing one)
                 var lastStudent = await context.Students.OrderByDescending(s => s.Id).FirstOrDefaultAsync();
@@ -87,8 +88,8 @@ namespace StudentskaAPI.Controllers
                     student.Id = 1;
                 }
 
-                context.Students.Add(student);
-                await context.SaveChangesAsync();
+                // Another request may take that id first: then this one tries the next
+                return await PostStudent(student);
             }
 
             return CreatedAtAction("GetStudent", new { id = student.Id }, student);

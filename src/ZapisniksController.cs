@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using Npgsql;
 using StudentskaAPI.Models;
 using System;
 using System.Collections.Generic;
@@ -17,14 +18,16 @@ namespace StudentskaAPI.Controllers
         [HttpGet]
         public async Task<ActionResult<IEnumerable<Zapisnik>>> GetZapisniks()
         {
-            return await new FakultetContext().Zapisniks.ToListAsync();
+            using var context = new FakultetContext();
+            return await context.Zapisniks.ToListAsync();
         }
 
         // GET: api/Zapisniks/5
         [HttpGet("{id}")]
         public async Task<ActionResult<Zapisnik>> GetZapisnik(int id)
         {
-            var zapisnik = await new FakultetContext().Zapisniks.FindAsync(id);
+            using var context = new FakultetContext();
+            var zapisnik = await context.Zapisniks.FindAsync(id);
 
             if (zapisnik == null)
             {
@@ -38,7 +41,7 @@ namespace StudentskaAPI.Controllers
         [HttpPut("{id}")]
         public async Task<IActionResult> PutZapisnik(int id, Zapisnik zapisnik)
         {
-            var context = new FakultetContext();
+            using var context = new FakultetContext();
             if (id != zapisnik.Id)
             {
                 return BadRequest();
@@ -69,13 +72,13 @@ namespace StudentskaAPI.Controllers
         [HttpPost]
         public async Task<ActionResult<Zapisnik>> PostZapisnik(Zapisnik zapisnik)
         {
-            var context = new FakultetContext();
+            using var context = new FakultetContext();
             context.Zapisniks.Add(zapisnik);
             try
             {
                 await context.SaveChangesAsync();
             }
-            catch (DbUpdateException)
+            catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: PostgresErrorCodes.UniqueViolation })
             {
                 // Get the id of the last zapisnik (existing one)
                 var lastZapisnik = await context.Zapisniks.OrderByDescending(s => s.Id).FirstOrDefaultAsync();
@@ -88,8 +91,8 @@ namespace StudentskaAPI.Controllers
                     zapisnik.Id = 1;
                 }
 
-                context.Zapisniks.Add(zapisnik);
-                await context.SaveChangesAsync();
+                // Another request may take that id first: then this one tries the next
+                return await PostZapisnik(zapisnik);
             }
 
             return CreatedAtAction("GetZapisnik", new { id = zapisnik.Id }, zapisnik);
@@ -99,7 +102,7 @@ namespace StudentskaAPI.Controllers
         [HttpDelete("{id}")]
         public async Task<IActionResult> DeleteZapisnik(int id)
         {
-            var context = new FakultetContext();
+            using var context = new FakultetContext();
             var zapisnik = await context.Zapisniks.FindAsync(id);
             if (zapisnik == null)
             {

@@ -82,12 +82,16 @@ public class ApiTests(WebApplicationFactory<Program> factory) : IClassFixture<We
     public async Task PostWithTakenIdGetsNextFreeId(string route, string key, string fields, string changed, string? message)
     {
         var first = await Post(route, key, JsonNode.Parse(fields)!);
-        var second = await Post(route, key, Body(fields, key, first));
+        // Several at once, so that they race for the same next id
+        var others = await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => Post(route, key, Body(fields, key, first))));
+        Assert.Equal(others.Length, others.Distinct().Count());
 
         var all = await client.GetFromJsonAsync<JsonArray>(route);
-        Assert.Equal(all!.Max(row => (int)row![key]!), second);
+        Assert.Equal(all!.Max(row => (int)row![key]!), others.Max());
 
-        await client.DeleteAsync($"{route}/{first}");
-        await client.DeleteAsync($"{route}/{second}");
+        foreach (var id in others.Append(first))
+        {
+            await client.DeleteAsync($"{route}/{id}");
+        }
     }
 }
